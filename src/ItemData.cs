@@ -1,0 +1,5 @@
+[System.Serializable]
+public class ItemData
+{
+    public ItemType type;
+}
