@@ -140,7 +140,10 @@ public static class LevelScene
         return renderer;
     }
 
-    private static T Set<T>(T target, string field, object value)
+    /// <summary>
+    /// Sets a serialized field by its name, as the engine does before Awake.
+    /// </summary>
+    public static T Set<T>(T target, string field, object value)
     {
         target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
         return target;

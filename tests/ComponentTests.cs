@@ -15,10 +15,10 @@ public class ComponentTests
         board.transform.localPosition = new(5.2f, 4.9f, 0.0f);
         var maskBoard = board.AddComponent<MaskBoard>();
         var sprites = new List<Sprite> { new() { name = "White" }, new() { name = "Black" }, new() { name = "Yellow" } };
-        Set(maskBoard, "maskSprites", sprites);
-        Set(maskBoard, "maskTilePrefab", prefab);
-        Set(maskBoard, "maskType", MaskType.Black);
-        Set(maskBoard, "defaultSize", new Vector2Int(3, 2));
+        LevelScene.Set(maskBoard, "maskSprites", sprites);
+        LevelScene.Set(maskBoard, "maskTilePrefab", prefab);
+        LevelScene.Set(maskBoard, "maskType", MaskType.Black);
+        LevelScene.Set(maskBoard, "defaultSize", new Vector2Int(3, 2));
         Engine.RunFrame();
 
         var pool = board.transform.GetChild(0);
@@ -59,10 +59,5 @@ public class ComponentTests
         Assert.True(stateTrigger.IsTriggeredWall);
         trigger.SendMessage("OnTriggerExit2D", wall);
         Assert.False(stateTrigger.IsTriggeredWall);
-    }
-
-    private static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

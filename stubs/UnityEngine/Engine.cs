@@ -47,8 +47,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator routine) => Resume(owner, routine);
-
         internal static void Unload()
         {
             components.ForEach(component => Object.Destroy(component.gameObject));
@@ -72,7 +70,7 @@ namespace UnityEngine
 
         private static IEnumerable<Component> Live() => components.FindAll(component => component && component.gameObject.activeInHierarchy);
 
-        private static void Resume(MonoBehaviour owner, IEnumerator routine)
+        internal static void Resume(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine.MoveNext())
             {

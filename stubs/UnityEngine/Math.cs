@@ -11,7 +11,6 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
         public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
         public static implicit operator Vector2(Vector2Int v) => new(v.x, v.y);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     public record struct Vector2Int(int x, int y)
@@ -44,10 +43,7 @@ namespace UnityEngine
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
-    public record struct Vector3Int(int x, int y, int z)
-    {
-        public override string ToString() => $"({x}, {y}, {z})";
-    }
+    public record struct Vector3Int(int x, int y, int z);
 
     public record struct BoundsInt(int xMin, int yMin, int xMax, int yMax);
 
