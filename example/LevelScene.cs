@@ -117,7 +117,7 @@ public static class LevelScene
         Set(Player, "scoreText", ScoreText);
         Set(Player, "creditSprs", Credits);
         Set(Player, "fallSpeedCurve", new AnimationCurve(new Keyframe(0.0f, 4.0f), new Keyframe(0.5f, 12.0f)));
-        Set(Player, "jumpSpeedCurve", new AnimationCurve(new Keyframe(0.0f, 2.0f)));
+        Set(Player, "jumpSpeedCurve", new AnimationCurve(new Keyframe(0.0f, 2.0f))); // the peak at the next typed line, to move on from
 
         var camera = new GameObject("Camera");
         camera.transform.localPosition = new(0.0f, 0.0f, -10.0f);
