@@ -54,7 +54,10 @@ public class CameraFollow : MonoBehaviour
     protected void Awake()
     {
         InitHalfScreenSize();
-        SetPos(target.transform.position);
+        if(target != null)
+        {
+            SetPos(target.transform.position);
+        }
     }
 
     protected void Update()

@@ -276,8 +276,8 @@ public class PlayerMovement : MonoBehaviour
 
     protected void Awake()
     {
-        InitLogicPos();
         SetPlayerShape(defaultShape);
+        InitLogicPos();
 
         AutoRecordBeforeInput(true);
 

@@ -3,13 +3,13 @@ using UnityEngine;
 [RequireComponent(typeof(Collider2D))]
 public class StateTrigger : MonoBehaviour
 {
-    protected bool bTriggeredWall = false;
-    public bool IsTriggeredWall => bTriggeredWall;
+    protected int triggeredWallCount = 0;
+    public bool IsTriggeredWall => triggeredWallCount > 0;
     protected void OnTriggerEnter2D(Collider2D collision)
     {
         if (collision.gameObject.CompareTag("Wall"))
         {
-            bTriggeredWall = true;
+            triggeredWallCount += 1;
         }
     }
 
@@ -17,7 +17,7 @@ public class StateTrigger : MonoBehaviour
     {
         if (collision.gameObject.CompareTag("Wall"))
         {
-            bTriggeredWall = false;
+            triggeredWallCount -= 1;
         }
     }
 }

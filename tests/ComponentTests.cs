@@ -57,6 +57,10 @@ public class ComponentTests
         Assert.True(stateTrigger.IsTriggeredWall);
         trigger.SendMessage("OnTriggerExit2D", other);
         Assert.True(stateTrigger.IsTriggeredWall);
+        var secondWall = new GameObject("Wall") { tag = "Wall" }.AddComponent<Collider2D>();
+        trigger.SendMessage("OnTriggerEnter2D", secondWall);
+        trigger.SendMessage("OnTriggerExit2D", secondWall);
+        Assert.True(stateTrigger.IsTriggeredWall);
         trigger.SendMessage("OnTriggerExit2D", wall);
         Assert.False(stateTrigger.IsTriggeredWall);
     }
