@@ -23,12 +23,12 @@ public class CameraFollow : MonoBehaviour
     /// </summary>
     protected void InitHalfScreenSize()
     {
-        PixelPerfectCamera target = GetComponent<PixelPerfectCamera>();
+        PixelPerfectCamera pixelPerfectCamera = GetComponent<PixelPerfectCamera>();
 
-        if(target != null)
+        if(pixelPerfectCamera != null)
         {
-            halfScreenWidth = 1.0f * target.refResolutionX / target.assetsPPU / 2;
-            halfScreenHeight = 1.0f * target.refResolutionY / target.assetsPPU / 2;
+            halfScreenWidth = 1.0f * pixelPerfectCamera.refResolutionX / pixelPerfectCamera.assetsPPU / 2;
+            halfScreenHeight = 1.0f * pixelPerfectCamera.refResolutionY / pixelPerfectCamera.assetsPPU / 2;
         }
     }
 
