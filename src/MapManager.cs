@@ -148,7 +148,7 @@ public class MapManager : MonoSingleton<MapManager>
                             masksByTypeDict[itemType].Add(itemData);
 
 
-                            if(tilesByPosDict.TryGetValue(pos, out var itemData_) && itemData_.type == ItemType.Wall)
+                            if(tilesByPosDict.TryGetValue(pos, out var tileData) && tileData.type == ItemType.Wall)
                             {
                                 revealWallTilemap.SetTile((Vector3Int)pos, revealWallTile);
                             }
