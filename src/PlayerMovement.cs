@@ -446,10 +446,10 @@ public class PlayerMovement : MonoBehaviour
         }
     }
 
-    protected bool UpdateJumpMove(float fallDist)
+    protected bool UpdateJumpMove(float jumpDist)
     {
         var curPos = transform.localPosition;
-        curPos.y = Utils.ValueApproach(curPos.y, logicPos.y, fallDist, out var arrived);
+        curPos.y = Utils.ValueApproach(curPos.y, logicPos.y, jumpDist, out var arrived);
         transform.localPosition = curPos;
         return arrived;
     }
